@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Collections;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using Utilities;
 
 using Shared;
 using PDF_ForceCreator.Utilities;
@@ -774,6 +773,17 @@ namespace PDF_ForceCreator
 
         public void WriteLog(string sFileName, string sText)
         {
+            // Appends one line a call to StartupPath\LogDetails\<ddMMyy>_PDF_FORCECREATOR_Log.txt. Write
+            // failures are swallowed so that logging never throws back into the caller.
+            try
+            {
+                string sFolder = System.Windows.Forms.Application.StartupPath + "\\LogDetails";
+                System.IO.Directory.CreateDirectory(sFolder);
+                System.IO.File.AppendAllText(sFolder + "\\" + DateTime.Now.ToString("ddMMyy") + "_PDF_FORCECREATOR_Log.txt", DateTime.Now.ToString("HH:mm:ss") + " " + sFileName + " : " + sText + "\r\n");
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>
@@ -2040,6 +2050,58 @@ namespace PDF_ForceCreator
             return nReturn;
         }
 
+        /// <summary>
+        /// Fetches the file of a queued request of any type but the product log into sPath
+        /// </summary>
+        /// <param name="iQueObjType"></param>
+        /// <param name="oDrQueue"></param>
+        /// <param name="sPath"></param>
+        /// <param name="sErr"></param>
+        /// <returns>1 on success, -1 with sErr set on failure</returns>
+        public int ProcessOtherObjectDocs(int iQueObjType, DataRow oDrQueue, ref string sPath, ref string sErr)
+        {
+            WriteLog("ProcessOtherObjectDocs", "QUE_OBJECT_TYPE=" + iQueObjType + ",Path=" + sPath);
+            return DownLoadOtherObjectFiles(oDrQueue, ref sPath, ref sErr);
+        }
+
+        /// <summary>
+        /// Loads the documents of a product log request into table 0 of oDs and fetches their files
+        /// </summary>
+        /// <param name="iQueID"></param>
+        /// <param name="iPublishServID"></param>
+        /// <param name="oDs"></param>
+        /// <param name="sErr"></param>
+        /// <returns>1 on success, -1 with sErr set on failure</returns>
+        public int ProcessProductLogDocs(int iQueID, int iPublishServID, ref DataSet oDs, ref string sErr)
+        {
+            // A document whose fetch fails is marked failed on its own row, as DownLoadProductLogFiles does;
+            // only a failed read of the rows fails the call.
+            string[] sSQL = null;
+            int iReturn = -1;
+            try
+            {
+                sSQL = new string[1];
+                sSQL[0] = "*,SELECT IDOC_ID,QUEUE_ID,FILE_ID,PARENT_ID,IS_MAIN,ORIGINAL_FILENAME,DOC_FILE_PATH,OUTPUT_PDF_PATH,PS_FILE_PATH,STATUS,ERROR_MESSAGE FROM PRODUCT_DOC_LOG WHERE QUEUE_ID=@p0 ORDER BY IDOC_ID";
+                if (oTools.GetData(oTools.Native, sSQL, ref oDs, ref sErr, iQueID) != 1)
+                {
+                    throw (new ApplicationException("Failed to read the product log documents." + sErr));
+                }
+                WriteLog("ProcessProductLogDocs", "iQueID=" + iQueID + ",iPublishServID=" + iPublishServID + ",Documents=" + oDs.Tables[0].Rows.Count);
+                DataRow[] oDrwDocs = oDs.Tables[0].Select();
+                iReturn = DownLoadProductLogFiles(ref oDrwDocs, ref sErr);
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message;
+                ErrorLog("ProcessProductLogDocs()-" + ex.Message, ex.ToString(), "clsTools");
+            }
+            finally
+            {
+                sSQL = null;
+            }
+            return iReturn;
+        }
+
     #endregion
 
     #region old
@@ -2297,7 +2359,7 @@ namespace PDF_ForceCreator
             }
             catch (Exception errt)
             {
-                sErr = errt.Message;
+                rsErr = errt.Message;
                 WriteLog("HasXref()Expception:", errt.Message);
                 ErrorLog(" HasXref()Expception-" + errt.Message, errt.ToString(), "clsTools");
             }
@@ -2315,6 +2377,323 @@ namespace PDF_ForceCreator
                 sVaultPath = string.Empty;
             }
             return iResult;
+        }
+
+        /// <summary>
+        /// Moves the PDF into the vault through MovePDFToVault, beside the vault file of iFileId, or of the
+        /// FILE_ID of request iQueueId when iFileId is 0 or less, and gives back the PDF's vault path
+        /// </summary>
+        /// <param name="iQueueId"></param>
+        /// <param name="iFileId"></param>
+        /// <param name="sSourceFileName"></param>
+        /// <param name="rsVaultPath"></param>
+        /// <param name="rsErr"></param>
+        /// <returns>1 on success, -1 with rsErr set on failure</returns>
+        private int MovePDFToVault(int iQueueId, int iFileId, string sSourceFileName, ref string rsVaultPath, ref string rsErr)
+        {
+            int iResult = -1;
+            DataSet oDs = null;
+            string[] sSQL = null;
+            try
+            {
+                sSQL = new string[1];
+                sSQL[0] = "*,SELECT FILE_ID,VAULT_PATH FROM FILE_INDEX WHERE FILE_ID=(CASE WHEN @p1>0 THEN @p1 ELSE (SELECT FILE_ID FROM PDF_CONVERSION_REQUEST WHERE QUEUE_ID=@p0) END)";
+                if (oTools.GetData(oTools.Native, sSQL, ref oDs, ref rsErr, iQueueId, iFileId) != 1)
+                {
+                    throw (new ApplicationException(rsErr));
+                }
+                if (oDs.Tables[0].Rows.Count == 0)
+                {
+                    throw (new ApplicationException("Failed to read file details"));
+                }
+                int.TryParse(oDs.Tables[0].Rows[0]["FILE_ID"].ToString(), out iFileId);
+                if (MovePDFToVault(iQueueId, iFileId, sSourceFileName, ref rsErr) != 1)
+                {
+                    throw (new ApplicationException(rsErr));
+                }
+                // The same path that MovePDFToVault puts the file at.
+                rsVaultPath = Path.GetDirectoryName(oDs.Tables[0].Rows[0]["VAULT_PATH"].ToString()) + "\\WRENCHPDF\\" + Path.GetFileName(sSourceFileName);
+                iResult = 1;
+            }
+            catch (Exception ex)
+            {
+                rsErr = ex.Message;
+                ErrorLog("MovePDFToVault()-" + ex.Message, ex.ToString(), "clsTools");
+            }
+            finally
+            {
+                sSQL = null;
+                oDs = null;
+            }
+            return iResult;
+        }
+
+        /// <summary>
+        /// Ties the PDF of a request to a document version as its associated specter file
+        /// </summary>
+        /// <param name="iDocID"></param>
+        /// <param name="iQueID"></param>
+        /// <param name="iRevNo"></param>
+        /// <param name="iVerNo"></param>
+        /// <param name="sPDFFilePath"></param>
+        /// <param name="sErr"></param>
+        /// <returns>1 on success, -1 with sErr set on failure</returns>
+        public int AddAssociatedSpecter(int iDocID, int iQueID, int iRevNo, int iVerNo, string sPDFFilePath, ref string sErr)
+        {
+            // A version of 0 or less stands for the version of that revision in DOC_INFO. The PDF is filed only
+            // when DOC_INFO holds the document, revision and version.
+            string[] sSQL = null;
+            string[] sSQLOut = null;
+            string sVaultPath = string.Empty;
+            bool bIsLatest = false;
+            int iReturn = -1;
+            try
+            {
+                if (iVerNo <= 0)
+                {
+                    iVerNo = GetVersionOfDoc(iDocID, iRevNo, ref sErr);
+                }
+                if (isLatestDocument(iDocID, iRevNo, iVerNo, ref bIsLatest, ref sErr) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                if (!bIsLatest)
+                {
+                    throw (new ApplicationException("The document version is not found (document " + iDocID + ", revision " + iRevNo + ", version " + iVerNo + ")."));
+                }
+                if (MovePDFToVault(iQueID, -1, sPDFFilePath, ref sVaultPath, ref sErr) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                sSQL = new string[1];
+                sSQL[0] = "INSERT INTO ASSOCIATED_SPECTER (IDOC_ID,REVISION_NO,VERSION_NO,QUEUE_ID,VAULT_PATH) VALUES (@p0,@p1,@p2,@p3,@p4)";
+                if (oTools.ExecuteSQL(oTools.Native, sSQL, ref sSQLOut, ref sErr, iDocID, iRevNo, iVerNo, iQueID, sVaultPath) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                iReturn = 1;
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message;
+                ErrorLog("AddAssociatedSpecter()-" + ex.Message, ex.ToString(), "clsTools");
+            }
+            finally
+            {
+                sSQL = null;
+                sSQLOut = null;
+            }
+            return iReturn;
+        }
+
+        /// <summary>
+        /// Files the PDF of a report request and puts it on the recent reports list
+        /// </summary>
+        /// <param name="sPDFFilePath"></param>
+        /// <param name="sReportViewName"></param>
+        /// <param name="iReportType"></param>
+        /// <param name="iQueID"></param>
+        /// <param name="sErr"></param>
+        /// <returns>1 on success, -1 with sErr set on failure</returns>
+        public int SaveRecentReportFile(string sPDFFilePath, string sReportViewName, int iReportType, int iQueID, ref string sErr)
+        {
+            string[] sSQL = null;
+            string[] sSQLOut = null;
+            string sVaultPath = string.Empty;
+            int iReturn = -1;
+            try
+            {
+                if (MovePDFToVault(iQueID, -1, sPDFFilePath, ref sVaultPath, ref sErr) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                sSQL = new string[1];
+                sSQL[0] = "INSERT INTO RECENT_REPORTS (QUEUE_ID,REPORT_VIEW_NAME,REPORT_TYPE,LOGIN_NAME,VAULT_PATH) VALUES (@p0,@p1,@p2,@p3,@p4)";
+                if (oTools.ExecuteSQL(oTools.Native, sSQL, ref sSQLOut, ref sErr, iQueID, sReportViewName, iReportType, oTools.LoginName, sVaultPath) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                iReturn = 1;
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message;
+                ErrorLog("SaveRecentReportFile()-" + ex.Message, ex.ToString(), "clsTools");
+            }
+            finally
+            {
+                sSQL = null;
+                sSQLOut = null;
+            }
+            return iReturn;
+        }
+
+        /// <summary>
+        /// Puts the PDF of a query based report onto the main server, into the WRENCHPDF folder beside the file
+        /// </summary>
+        /// <param name="sPDFFilePath"></param>
+        /// <param name="iFileID"></param>
+        /// <param name="iQueID"></param>
+        /// <param name="sErr"></param>
+        /// <returns>1 on success, -1 with sErr set on failure</returns>
+        public int AddQueryBasedReportToMainServer(string sPDFFilePath, int iFileID, int iQueID, ref string sErr)
+        {
+            // No server URL is named, so PutFile stores the PDF on the main server, whichever server holds
+            // the file itself.
+            string[] sSQL = null;
+            DataSet oDs = null;
+            string sVaultPath = string.Empty;
+            int iReturn = -1;
+            try
+            {
+                sSQL = new string[1];
+                sSQL[0] = "*,SELECT VAULT_PATH FROM FILE_INDEX WHERE FILE_ID=@p0";
+                if (oTools.GetData(oTools.Native, sSQL, ref oDs, ref sErr, iFileID) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                if (oDs.Tables[0].Rows.Count == 0)
+                {
+                    throw (new ApplicationException("Failed to read file details"));
+                }
+                sVaultPath = Path.GetDirectoryName(oDs.Tables[0].Rows[0]["VAULT_PATH"].ToString()) + "\\WRENCHPDF\\" + Path.GetFileName(sPDFFilePath);
+                if (oTools.PutFile(sPDFFilePath, sVaultPath, Type.Missing, ref sErr) < 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                WriteLog("AddQueryBasedReportToMainServer", "iQueID=" + iQueID + ",VaultPath=" + sVaultPath);
+                iReturn = 1;
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message;
+                ErrorLog("AddQueryBasedReportToMainServer()-" + ex.Message, ex.ToString(), "clsTools");
+            }
+            finally
+            {
+                sSQL = null;
+                oDs = null;
+            }
+            return iReturn;
+        }
+
+        /// <summary>
+        /// Files the PDF of a transmittal and sets it as the transmittal's report
+        /// </summary>
+        /// <param name="iDocID">The transmittal's id</param>
+        /// <param name="sPDFFilePath"></param>
+        /// <param name="sErr"></param>
+        /// <returns>1 on success, -1 with sErr set on failure</returns>
+        public int UpdateTransmittalReport(int iDocID, string sPDFFilePath, ref string sErr)
+        {
+            // The PDF goes beside the file of the transmittal's newest request.
+            string[] sSQL = null;
+            string[] sSQLOut = null;
+            DataSet oDs = null;
+            string sVaultPath = string.Empty;
+            int iQueID = -1;
+            int iReturn = -1;
+            try
+            {
+                sSQL = new string[2];
+                sSQL[0] = "*,SELECT TRANSMITTAL_ID FROM TRANSMITTAL_MST WHERE TRANSMITTAL_ID=@p0";
+                sSQL[1] = "*,SELECT QUEUE_ID FROM PDF_CONVERSION_REQUEST WHERE DOC_ID=@p0 AND QUE_OBJECT_TYPE=@p1 ORDER BY QUEUE_ID DESC";
+                if (oTools.GetData(oTools.Native, sSQL, ref oDs, ref sErr, iDocID, (int)QueObjectType.TransmittalReport) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                if (oDs.Tables[0].Rows.Count == 0 || oDs.Tables[1].Rows.Count == 0)
+                {
+                    throw (new ApplicationException("The transmittal is not found (transmittal " + iDocID + ")."));
+                }
+                int.TryParse(oDs.Tables[1].Rows[0]["QUEUE_ID"].ToString(), out iQueID);
+                if (MovePDFToVault(iQueID, -1, sPDFFilePath, ref sVaultPath, ref sErr) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                sSQL = new string[1];
+                sSQL[0] = "UPDATE TRANSMITTAL_MST SET REPORT_PATH=@p0 WHERE TRANSMITTAL_ID=@p1";
+                if (oTools.ExecuteSQL(oTools.Native, sSQL, ref sSQLOut, ref sErr, sVaultPath, iDocID) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                iReturn = 1;
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message;
+                ErrorLog("UpdateTransmittalReport()-" + ex.Message, ex.ToString(), "clsTools");
+            }
+            finally
+            {
+                sSQL = null;
+                sSQLOut = null;
+                oDs = null;
+            }
+            return iReturn;
+        }
+
+        /// <summary>
+        /// Makes the product log PDF of a request from its converted main documents and its PDF supporting
+        /// documents, and files it in the vault
+        /// </summary>
+        /// <param name="oDs"></param>
+        /// <param name="iQueID"></param>
+        /// <param name="sErr"></param>
+        /// <returns>1 on success, -1 with sErr set on failure</returns>
+        public int CreateProductLog(DataSet oDs, int iQueID, ref string sErr)
+        {
+            // The main documents at STATUS 1 come first, then the supporting documents whose fetched file is a
+            // PDF. The first PDF is the master: the others are appended to it, and it goes into the vault
+            // beside the first main document's file. OUTPUT_PDF_PATH of the request becomes its vault path.
+            string[] sSQL = null;
+            string[] sSQLOut = null;
+            List<DataRow> oDrwLog = new List<DataRow>();
+            string sVaultPath = string.Empty;
+            int iFileID = -1;
+            int iReturn = -1;
+            try
+            {
+                oDrwLog.AddRange(oDs.Tables[0].Select("STATUS=1 AND IS_MAIN=1"));
+                foreach (DataRow oDrSupport in oDs.Tables[0].Select("IS_MAIN=0"))
+                {
+                    string sSupportFile = oDrSupport["DOC_FILE_PATH"].ToString();
+                    if (File.Exists(sSupportFile) && (Path.GetExtension(sSupportFile).Equals(".pdf") || Path.GetExtension(sSupportFile).Equals(".PDF")))
+                    {
+                        oDrSupport["OUTPUT_PDF_PATH"] = sSupportFile;
+                        oDrwLog.Add(oDrSupport);
+                    }
+                }
+                DataRow[] oDrwDocs = oDrwLog.ToArray();
+                string sMasterFileName = oDrwDocs[0]["OUTPUT_PDF_PATH"].ToString();
+                if (oDrwDocs.Length > 1 && new clsMergePDFFiles().MergeMultiplePDFFiles(ref oDrwDocs, ref sMasterFileName, ref sErr) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                int.TryParse(oDrwDocs[0]["FILE_ID"].ToString(), out iFileID);
+                if (MovePDFToVault(iQueID, iFileID, sMasterFileName, ref sVaultPath, ref sErr) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                sSQL = new string[1];
+                sSQL[0] = "UPDATE PDF_CONVERSION_REQUEST SET OUTPUT_PDF_PATH=@p0 WHERE QUEUE_ID=@p1";
+                if (oTools.ExecuteSQL(oTools.Native, sSQL, ref sSQLOut, ref sErr, sVaultPath, iQueID) != 1)
+                {
+                    throw (new ApplicationException(sErr));
+                }
+                iReturn = 1;
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message;
+                ErrorLog("CreateProductLog()-" + ex.Message, ex.ToString(), "clsTools");
+            }
+            finally
+            {
+                sSQL = null;
+                sSQLOut = null;
+            }
+            return iReturn;
         }
 
         public enum SECURITY_IMPERSONATION_LEVEL : int

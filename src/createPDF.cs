@@ -470,8 +470,9 @@ namespace PDF_ForceCreator
 
                                     int iRetVLocal = -1;
                                     // A source that is already a PDF is fetched into the .ps
-                                    // destination path; any other file is fetched into the source
-                                    // path for printing.
+                                    // destination path, which PSConvertToPDF reads without a print
+                                    // step; any other file is fetched into the source path for
+                                    // printing.
                                     if (System.IO.Path.GetExtension(sDocFileName).Equals(".pdf") || System.IO.Path.GetExtension(sDocFileName).Equals(".PDF"))
                                     {
                                         iRetVLocal = clsT.ProcessOtherObjectDocs(iQueObjType, dr, ref sDest, ref sError);
@@ -494,9 +495,9 @@ namespace PDF_ForceCreator
                                         continue;
                                     }
 
-                                    // On failure the row's in-memory STATUS is not set here,
-                                    // unlike the other failure branches.
-                                    if (clsT.ConvertDocToPS(dr, sPrinterName, sPrinterPort, sSource, ref sDest, ref sError) != 1)
+                                    // A PDF skips the print step. On failure the row's in-memory
+                                    // STATUS is not set here, unlike the other failure branches.
+                                    if (!(Path.GetExtension(sDocFileName).Equals(".pdf") || Path.GetExtension(sDocFileName).Equals(".PDF")) && clsT.ConvertDocToPS(dr, sPrinterName, sPrinterPort, sSource, ref sDest, ref sError) != 1)
                                     {
                                         clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sError);
                                         clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
