@@ -55,16 +55,7 @@ namespace PDF_ForceCreator.Tests
 
         public void Sql(string sSql, params object[] oParams)
         {
-            using (NpgsqlConnection oCon = new NpgsqlConnection(ConnectionString))
-            {
-                oCon.Open();
-                using (NpgsqlCommand oCmd = new NpgsqlCommand(sSql, oCon))
-                {
-                    for (int i = 0; i < oParams.Length; i++)
-                        oCmd.Parameters.AddWithValue("p" + i, oParams[i]);
-                    oCmd.ExecuteNonQuery();
-                }
-            }
+            Scalar(sSql, oParams);
         }
 
         public object Scalar(string sSql, params object[] oParams)
