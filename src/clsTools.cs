@@ -2380,8 +2380,31 @@ namespace PDF_ForceCreator
         }
 
         /// <summary>
-        /// Moves the PDF into the vault through MovePDFToVault, beside the vault file of iFileId, or of the
-        /// FILE_ID of request iQueueId when iFileId is 0 or less, and gives back the PDF's vault path
+        /// Reads the vault file of iFileId, or of the FILE_ID of request iQueueId when iFileId is 0 or less, sets
+        /// iFileId to it and returns the path in the WRENCHPDF folder beside it that MovePDFToVault puts
+        /// sSourceFileName at. Throws when the file is not found.
+        /// </summary>
+        private string GetVaultPDFPath(int iQueueId, ref int iFileId, string sSourceFileName)
+        {
+            DataSet oDs = null;
+            string sErr = string.Empty;
+            string[] sSQL = new string[1];
+            sSQL[0] = "*,SELECT FILE_ID,VAULT_PATH FROM FILE_INDEX WHERE FILE_ID=(CASE WHEN @p1>0 THEN @p1 ELSE (SELECT FILE_ID FROM PDF_CONVERSION_REQUEST WHERE QUEUE_ID=@p0) END)";
+            if (oTools.GetData(oTools.Native, sSQL, ref oDs, ref sErr, iQueueId, iFileId) != 1)
+            {
+                throw (new ApplicationException(sErr));
+            }
+            if (oDs.Tables[0].Rows.Count == 0)
+            {
+                throw (new ApplicationException("Failed to read file details"));
+            }
+            int.TryParse(oDs.Tables[0].Rows[0]["FILE_ID"].ToString(), out iFileId);
+            return Path.GetDirectoryName(oDs.Tables[0].Rows[0]["VAULT_PATH"].ToString()) + "\\WRENCHPDF\\" + Path.GetFileName(sSourceFileName);
+        }
+
+        /// <summary>
+        /// Moves the PDF into the vault through MovePDFToVault, beside the vault file that GetVaultPDFPath
+        /// reads, and gives back the PDF's vault path
         /// </summary>
         /// <param name="iQueueId"></param>
         /// <param name="iFileId"></param>
@@ -2392,38 +2415,19 @@ namespace PDF_ForceCreator
         private int MovePDFToVault(int iQueueId, int iFileId, string sSourceFileName, ref string rsVaultPath, ref string rsErr)
         {
             int iResult = -1;
-            DataSet oDs = null;
-            string[] sSQL = null;
             try
             {
-                sSQL = new string[1];
-                sSQL[0] = "*,SELECT FILE_ID,VAULT_PATH FROM FILE_INDEX WHERE FILE_ID=(CASE WHEN @p1>0 THEN @p1 ELSE (SELECT FILE_ID FROM PDF_CONVERSION_REQUEST WHERE QUEUE_ID=@p0) END)";
-                if (oTools.GetData(oTools.Native, sSQL, ref oDs, ref rsErr, iQueueId, iFileId) != 1)
-                {
-                    throw (new ApplicationException(rsErr));
-                }
-                if (oDs.Tables[0].Rows.Count == 0)
-                {
-                    throw (new ApplicationException("Failed to read file details"));
-                }
-                int.TryParse(oDs.Tables[0].Rows[0]["FILE_ID"].ToString(), out iFileId);
+                rsVaultPath = GetVaultPDFPath(iQueueId, ref iFileId, sSourceFileName);
                 if (MovePDFToVault(iQueueId, iFileId, sSourceFileName, ref rsErr) != 1)
                 {
                     throw (new ApplicationException(rsErr));
                 }
-                // The same path that MovePDFToVault puts the file at.
-                rsVaultPath = Path.GetDirectoryName(oDs.Tables[0].Rows[0]["VAULT_PATH"].ToString()) + "\\WRENCHPDF\\" + Path.GetFileName(sSourceFileName);
                 iResult = 1;
             }
             catch (Exception ex)
             {
                 rsErr = ex.Message;
                 ErrorLog("MovePDFToVault()-" + ex.Message, ex.ToString(), "clsTools");
-            }
-            finally
-            {
-                sSQL = null;
-                oDs = null;
             }
             return iResult;
         }
@@ -2540,23 +2544,11 @@ namespace PDF_ForceCreator
         {
             // No server URL is named, so PutFile stores the PDF on the main server, whichever server holds
             // the file itself.
-            string[] sSQL = null;
-            DataSet oDs = null;
             string sVaultPath = string.Empty;
             int iReturn = -1;
             try
             {
-                sSQL = new string[1];
-                sSQL[0] = "*,SELECT VAULT_PATH FROM FILE_INDEX WHERE FILE_ID=@p0";
-                if (oTools.GetData(oTools.Native, sSQL, ref oDs, ref sErr, iFileID) != 1)
-                {
-                    throw (new ApplicationException(sErr));
-                }
-                if (oDs.Tables[0].Rows.Count == 0)
-                {
-                    throw (new ApplicationException("Failed to read file details"));
-                }
-                sVaultPath = Path.GetDirectoryName(oDs.Tables[0].Rows[0]["VAULT_PATH"].ToString()) + "\\WRENCHPDF\\" + Path.GetFileName(sPDFFilePath);
+                sVaultPath = GetVaultPDFPath(iQueID, ref iFileID, sPDFFilePath);
                 if (oTools.PutFile(sPDFFilePath, sVaultPath, Type.Missing, ref sErr) < 1)
                 {
                     throw (new ApplicationException(sErr));
@@ -2568,11 +2560,6 @@ namespace PDF_ForceCreator
             {
                 sErr = ex.Message;
                 ErrorLog("AddQueryBasedReportToMainServer()-" + ex.Message, ex.ToString(), "clsTools");
-            }
-            finally
-            {
-                sSQL = null;
-                oDs = null;
             }
             return iReturn;
         }
