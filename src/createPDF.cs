@@ -473,7 +473,8 @@ namespace PDF_ForceCreator
                                     // destination path, which PSConvertToPDF reads without a print
                                     // step; any other file is fetched into the source path for
                                     // printing.
-                                    if (System.IO.Path.GetExtension(sDocFileName).Equals(".pdf") || System.IO.Path.GetExtension(sDocFileName).Equals(".PDF"))
+                                    bool bIsPDF = System.IO.Path.GetExtension(sDocFileName).Equals(".pdf") || System.IO.Path.GetExtension(sDocFileName).Equals(".PDF");
+                                    if (bIsPDF)
                                     {
                                         iRetVLocal = clsT.ProcessOtherObjectDocs(iQueObjType, dr, ref sDest, ref sError);
                                     }
@@ -497,7 +498,7 @@ namespace PDF_ForceCreator
 
                                     // A PDF skips the print step. On failure the row's in-memory
                                     // STATUS is not set here, unlike the other failure branches.
-                                    if (!(Path.GetExtension(sDocFileName).Equals(".pdf") || Path.GetExtension(sDocFileName).Equals(".PDF")) && clsT.ConvertDocToPS(dr, sPrinterName, sPrinterPort, sSource, ref sDest, ref sError) != 1)
+                                    if (!bIsPDF && clsT.ConvertDocToPS(dr, sPrinterName, sPrinterPort, sSource, ref sDest, ref sError) != 1)
                                     {
                                         clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sError);
                                         clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
