@@ -704,7 +704,17 @@ namespace PDF_ForceCreator
                 System.Diagnostics.Process[] p = System.Diagnostics.Process.GetProcesses();
                 foreach (System.Diagnostics.Process p1 in p)
                 {
-                    if (p1.ProcessName.Contains("PDF_ForceCreator") && p1.Id != System.Diagnostics.Process.GetCurrentProcess().Id)
+                    string sProcessName = string.Empty;
+                    try
+                    {
+                        sProcessName = p1.ProcessName;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The process has ended since it was listed: its name cannot be read, so pass it over.
+                        continue;
+                    }
+                    if (sProcessName.Contains("PDF_ForceCreator") && p1.Id != System.Diagnostics.Process.GetCurrentProcess().Id)
                     {
                         iResult = 1;
                         break;

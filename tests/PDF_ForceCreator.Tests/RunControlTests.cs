@@ -142,13 +142,7 @@ namespace PDF_ForceCreator.Tests
             {
                 try
                 {
-                    // Mono reads a listed process's name only when asked and throws for one that has ended
-                    // since, and the worker then takes the list as holding no copy: a busy machine gets three tries.
-                    for (int iTry = 0; iTry < 3 && (iTry == 0 || oWorker.Logs() != null); iTry++)
-                    {
-                        oWorker.Sql("UPDATE PDF_CONVERSION_REQUEST SET STATUS=0 WHERE QUEUE_ID=100");
-                        oWorker.Run();
-                    }
+                    oWorker.Run();
                 }
                 finally
                 {
