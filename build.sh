@@ -15,7 +15,13 @@ fi
 if [ -z "$(pg_lsclusters -h)" ]; then
     pg_createcluster "$(ls /usr/lib/postgresql | sort -n | tail -1)" main
 fi
-pg_lsclusters -h | while read -r version cluster _; do pg_ctlcluster "$version" "$cluster" start 2>/dev/null || true; done
+pg_lsclusters -h | while read -r version cluster port status _; do
+    [ "$status" = down ] || continue
+    # A server that was not shut down leaves its socket lock behind; once its PID is another process's, no server starts.
+    lock=/var/run/postgresql/.s.PGSQL.$port.lock
+    grep -qs postgres "/proc/$(head -1 "$lock" 2>/dev/null)/cmdline" || rm -f "$lock"
+    pg_ctlcluster "$version" "$cluster" start
+done
 su postgres -c "psql -q -v ON_ERROR_STOP=1" <<'SQL'
 DROP DATABASE IF EXISTS pdf_forcecreator;
 DROP ROLE IF EXISTS pdf_forcecreator;
