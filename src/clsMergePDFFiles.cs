@@ -61,7 +61,7 @@ namespace PDF_ForceCreator
                     sPageCount = dr["OUTPUT_PDF_PATH"].ToString();
                     if (sPageCount.ToString().Length > 0)
                     {
-                        if (System.IO.Path.GetExtension(sPageCount).Equals(".pdf") || System.IO.Path.GetExtension(sPageCount).Equals(".PDF"))
+                        if (System.IO.Path.GetExtension(sPageCount).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
                         {
                             argsDocF = new object[1];
                             argsDocF[0] = sPageCount;

@@ -181,6 +181,7 @@ namespace PDF_ForceCreator
                     catch (Exception eee)
                     {
                     }
+                    return;
                 }
                 iReturn = Shared.Manager.ReadData("SERVER", "PROXY_URL", ref sProxyUrl, sConfigPath, ref sErr);
                 iReturn = Shared.Manager.ReadData("SERVER", "PROXY_USER_NAME", ref sProxyUserName, sConfigPath, ref sErr);
@@ -312,7 +313,7 @@ namespace PDF_ForceCreator
                 // The second statement fills table index 1, which is read just below.
                 sSQL[1] = "*, SELECT DOC_PUBLISH_FOLDER,PDF_PUBLISH_FOLDER,PUBLISH_SERVER_URL FROM PUBLISH_MST WHERE PUBLISH_SERV_ID=" + iPublishServID;
 
-                oTools.GetData(oTools.Native, sSQL, ref oDsQueue, ref sErr);
+                nReturn = oTools.GetData(oTools.Native, sSQL, ref oDsQueue, ref sErr);
                 // The publish folders change only when the PUBLISH_MST row is found. Otherwise the
                 // values already held in the fields stay in use.
                 if (oDsQueue != null && oDsQueue.Tables.Count > 1 && oDsQueue.Tables[1].Rows.Count > 0)
@@ -626,10 +627,10 @@ namespace PDF_ForceCreator
             {
                 oDs = new DataSet();
                 // COUNT returns a single row even when the count is zero, so the check below
-                // depends on the row existing, not on the count value.
+                // reads the count value.
                 sSQL[0] = "*, Select COUNT(QUEUE_ID)AS ICOUNT from PDF_CONVERSION_REQUEST WHERE QUEUE_ID=" + iQueId;
                 oTools.GetData(oTools.Native, sSQL, ref oDs, ref sErr);
-                if (oDs != null && oDs.Tables.Count > 0 && oDs.Tables[0].Rows.Count > 0)
+                if (oDs != null && oDs.Tables.Count > 0 && oDs.Tables[0].Rows.Count > 0 && Convert.ToInt32(oDs.Tables[0].Rows[0]["ICOUNT"]) > 0)
                 {
                     iReturn = 1;
                 }
@@ -801,7 +802,7 @@ namespace PDF_ForceCreator
             try
             {
                 sSQL[0] = "UPDATE PDF_CONVERSION_REQUEST SET STATUS=0 WHERE STATUS=4";
-                oTools.ExecuteSQL(oTools.Native, sSQL, ref sSQL1, ref sErr);
+                iReturn = oTools.ExecuteSQL(oTools.Native, sSQL, ref sSQL1, ref sErr);
             }
             catch (Exception ee)
             {
@@ -855,6 +856,7 @@ namespace PDF_ForceCreator
                         }
                     }
                 }
+                nReturn = 1;
             }
             catch (Exception ee)
             {
@@ -1510,6 +1512,7 @@ namespace PDF_ForceCreator
                     }
                     catch (Exception eeeeeg)
                     {
+                        oDrDocDetails["STATUS"] = UploadStatus.Failed;
                         oDrDocDetails["ERROR_MESSAGE"] = eeeeeg.Message;
                         ErrorLog("Failed to Convert PS file." + eeeeeg.Message, eeeeeg.Message, "clsTools.cs");
                     }
@@ -1714,8 +1717,7 @@ namespace PDF_ForceCreator
                             {
 
 
-                                // A plain remote file with no SERVER_URL falls through and returns
-                                // 1 without any copy, so callers cannot tell it from a local copy.
+                                // A plain remote file with no SERVER_URL cannot be fetched and fails.
                                 if (sServerUrl.Length > 0)
                                 {
                                     if (oTools.GetFile(oDstSelectCheck.Tables[0].Rows[0]["VAULT_PATH"].ToString(), destinationPath, sServerUrl, ref rsErr) < 1)
@@ -1728,6 +1730,12 @@ namespace PDF_ForceCreator
                                         oDrDocQueue["DOC_FILE_PATH"] = destinationPath;
                                         return 2;
                                     }
+                                }
+                                else
+                                {
+                                    rsErr = "Failed to download the files from the server.";
+                                    iResult = -1;
+                                    return iResult;
                                 }
                             }
                         }
@@ -2042,6 +2050,7 @@ namespace PDF_ForceCreator
                         }
                     }
                 }
+                nReturn = 1;
             }
             catch (Exception ee)
             {
@@ -2225,9 +2234,10 @@ namespace PDF_ForceCreator
                         }
                         oDrDocQueue["DOC_FILE_PATH"] = sDocDestinationPath;
                     }
-                    else if (sServerUrl.Length > 0)
+                    else
                     {
-                        if (oTools.GetFile(oDstSelect.Tables[0].Rows[0]["VAULT_PATH"].ToString(), sDocDestinationPath, sServerUrl, ref rsErr) < 1)
+                        // A plain remote file with no SERVER_URL cannot be fetched and fails.
+                        if (sServerUrl.Length <= 0 || oTools.GetFile(oDstSelect.Tables[0].Rows[0]["VAULT_PATH"].ToString(), sDocDestinationPath, sServerUrl, ref rsErr) < 1)
                         {
                             oDrDocQueue["STATUS"] = UploadStatus.Failed;
                             oDrDocQueue["ERROR_MESSAGE"] = rsErr;
@@ -2645,7 +2655,7 @@ namespace PDF_ForceCreator
                 foreach (DataRow oDrSupport in oDs.Tables[0].Select("IS_MAIN=0"))
                 {
                     string sSupportFile = oDrSupport["DOC_FILE_PATH"].ToString();
-                    if (File.Exists(sSupportFile) && (Path.GetExtension(sSupportFile).Equals(".pdf") || Path.GetExtension(sSupportFile).Equals(".PDF")))
+                    if (File.Exists(sSupportFile) && Path.GetExtension(sSupportFile).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
                     {
                         oDrSupport["OUTPUT_PDF_PATH"] = sSupportFile;
                         oDrwLog.Add(oDrSupport);

@@ -328,13 +328,13 @@ namespace PDF_ForceCreator
                                             }
                                             else
                                             {
-                                                // A missing file is marked failed but is not
-                                                // skipped; control still falls through to
-                                                // ConvertDocToPS.
+                                                // A missing file is marked failed and skipped;
+                                                // it is not sent to ConvertDocToPS.
                                                 sError = "File not Found.";
                                                 drwDoc["STATUS"] = 2;
                                                 drwDoc["ERROR_MESSAGE"] = sError;
                                                 clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", 2, iFileIDPDL, sError, ref sErr);
+                                                continue;
                                             }
 
                                             if (clsT.ConvertDocToPS(drwDoc, sPrinterName, sPrinterPort, ref sError) == 1)
@@ -414,6 +414,8 @@ namespace PDF_ForceCreator
                                         }
                                         else
                                         {
+                                            dr["STATUS"] = 2;
+                                            dr["ERROR_MESSAGE"] = sError;
                                             clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
                                         }
 
