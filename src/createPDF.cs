@@ -566,6 +566,7 @@ namespace PDF_ForceCreator
                                                 {
                                                     if (clsT.AddAssociatedSpecter(iDocID, iQueID, iMode, iRetV, sPDFFilePath, ref sError) < 1)
                                                     {
+                                                        clsT.UpdateQueue(iQueID, sError, ref sErr);
                                                         clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
                                                         continue;
                                                     }
@@ -579,6 +580,7 @@ namespace PDF_ForceCreator
                                                 {
                                                     if (clsT.MovePDFToVault(iQueID, iFileID, sPDFFilePath, ref sError) != 1)
                                                     {                                                    
+                                                        clsT.UpdateQueue(iQueID, sError, ref sErr);
                                                         clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
                                                         continue;
                                                     }

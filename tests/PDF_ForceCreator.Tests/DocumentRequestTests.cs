@@ -82,6 +82,20 @@ namespace PDF_ForceCreator.Tests
         }
 
         [Fact]
+        public void DocumentOfSatelliteWithoutValidUrlFailsWhenFiled()
+        {
+            oWorker.Sql("UPDATE SERVER_MST SET SERVER_URL='satellite' WHERE SERVER_ID=2");
+            oWorker.AddFile(10, "satellite/hello.txt", "Hello\n", 2);
+            oWorker.Queue(100, 10, "hello.txt", 5);
+
+            oWorker.Run();
+
+            Assert.Equal(2, oWorker.Status(100));
+            Assert.StartsWith("Specified file needs to be saved in a satellite server [2]", oWorker.Error(100));
+            Assert.Equal(-1, oWorker.Scalar("SELECT PDF_CREATION_STATUS FROM FILE_INDEX WHERE FILE_ID=10"));
+        }
+
+        [Fact]
         public void EmptyPrinterListFailsTheRequest()
         {
             File.WriteAllText(Path.Combine(oWorker.CopyExeDir(), "printers.txt"), string.Empty);
