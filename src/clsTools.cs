@@ -159,7 +159,7 @@ namespace PDF_ForceCreator
                         Application.Exit();
                         return;
                     }
-                    catch (Exception eee)
+                    catch (Exception ex)
                     {
                         Application.Exit();
                     }
@@ -178,7 +178,7 @@ namespace PDF_ForceCreator
                     {
                         Application.Exit();
                     }
-                    catch (Exception eee)
+                    catch (Exception ex)
                     {
                     }
                     return;
@@ -210,7 +210,7 @@ namespace PDF_ForceCreator
                     {
                         Application.Exit();
                     }
-                    catch (Exception eee)
+                    catch (Exception ex)
                     {
                     }
                 }
@@ -323,10 +323,10 @@ namespace PDF_ForceCreator
                 }
                 WriteLog("ProcessDocumentQueue-2", sErr);
             }
-            catch (Exception eRejaected)
+            catch (Exception ex)
             {
-                WriteLog("ProcessDocumentQueue(Exception)", eRejaected.ToString());
-                ErrorLog("ProcessDocumentQueue()-" + eRejaected.Message, eRejaected.ToString(), "clsTools");
+                WriteLog("ProcessDocumentQueue(Exception)", ex.ToString());
+                ErrorLog("ProcessDocumentQueue()-" + ex.Message, ex.ToString(), "clsTools");
             }
             finally
             {
@@ -380,11 +380,11 @@ namespace PDF_ForceCreator
                     iRes = -1;
                 }
             }
-            catch (Exception errSendMail)
+            catch (Exception ex)
             {
-                sErr = errSendMail.Message;
-                this.WriteLog("Filed to get printer name", errSendMail.ToString());
-                ErrorLog(errSendMail.Message, errSendMail.ToString(), "clsTools");
+                sErr = ex.Message;
+                this.WriteLog("Filed to get printer name", ex.ToString());
+                ErrorLog(ex.Message, ex.ToString(), "clsTools");
             }
             finally
             {
@@ -499,11 +499,11 @@ namespace PDF_ForceCreator
                 }
                 return nStatus;
             }
-            catch (Exception exMoveUwg)
+            catch (Exception ex)
             {
-                sErr = exMoveUwg.Message;
-                WriteLog("get task status()-Exception", exMoveUwg.ToString());
-                ErrorLog(exMoveUwg.Message, exMoveUwg.ToString(), "clsTools");
+                sErr = ex.Message;
+                WriteLog("get task status()-Exception", ex.ToString());
+                ErrorLog(ex.Message, ex.ToString(), "clsTools");
             }
             finally
             {
@@ -538,11 +538,11 @@ namespace PDF_ForceCreator
                 }
         
             }
-            catch (Exception exMoveUwg)
+            catch (Exception ex)
             {
-                sErr = exMoveUwg.Message;
-                WriteLog("get document version -Exception", exMoveUwg.ToString());
-                ErrorLog(exMoveUwg.Message, exMoveUwg.ToString(), "clsTools");
+                sErr = ex.Message;
+                WriteLog("get document version -Exception", ex.ToString());
+                ErrorLog(ex.Message, ex.ToString(), "clsTools");
             }
             finally
             {
@@ -1328,13 +1328,13 @@ namespace PDF_ForceCreator
                     }
                 }
             }
-            catch (Exception eeeeeeeeeeeeeeeeeeeee)
+            catch (Exception ex)
             {
-                WriteLog("RaiseReplicationRequest()-Exception", eeeeeeeeeeeeeeeeeeeee.ToString());
+                WriteLog("RaiseReplicationRequest()-Exception", ex.ToString());
                 iReturn = -1;
-                rsErr = eeeeeeeeeeeeeeeeeeeee.Message;
+                rsErr = ex.Message;
                 Cursor.Current = Cursors.Default;
-                ErrorLog(eeeeeeeeeeeeeeeeeeeee.Message, eeeeeeeeeeeeeeeeeeeee.ToString(), "clsTools");
+                ErrorLog(ex.Message, ex.ToString(), "clsTools");
                 return iReturn;
             }
             finally
@@ -1444,7 +1444,7 @@ namespace PDF_ForceCreator
                         sqry[0] = "UPDATE PDF_CONVERSION_REQUEST SET STATUS=4 where QUEUE_ID=" + iID;
                         oTools.ExecuteSQL(oTools.Native, sqry, ref out1, ref soutput);
                     }
-                    catch (Exception aaaaaaaaaaa)
+                    catch (Exception ex)
                     {
                     }
 
@@ -1510,11 +1510,11 @@ namespace PDF_ForceCreator
                         // set the current values for later Select filters.
                         roDsDocDetails.Tables[0].AcceptChanges();
                     }
-                    catch (Exception eeeeeg)
+                    catch (Exception ex)
                     {
                         oDrDocDetails["STATUS"] = UploadStatus.Failed;
-                        oDrDocDetails["ERROR_MESSAGE"] = eeeeeg.Message;
-                        ErrorLog("Failed to Convert PS file." + eeeeeg.Message, eeeeeg.Message, "clsTools.cs");
+                        oDrDocDetails["ERROR_MESSAGE"] = ex.Message;
+                        ErrorLog("Failed to Convert PS file." + ex.Message, ex.Message, "clsTools.cs");
                     }
                 }
                 iReturn = 1;
@@ -1855,9 +1855,9 @@ namespace PDF_ForceCreator
                             Directory.CreateDirectory(Path.GetDirectoryName(sOutPutPsName));
                         }
                     }
-                    catch (Exception oOme)
+                    catch (Exception exDir)
                     {
-                        throw (new ApplicationException("Failed to create the published folder." + oOme.Message));
+                        throw (new ApplicationException("Failed to create the published folder." + exDir.Message));
                     }
 
                     WriteLog("InConvertDocToPS2", "Reading the File Path " + sLocalFilePath);
@@ -1891,13 +1891,13 @@ namespace PDF_ForceCreator
                         iReturn = 1;
                     }
                 }
-                catch (Exception eeeeeg)
+                catch (Exception ex)
                 {
                     iReturn = -1;
-                    rsErr = eeeeeg.Message;
+                    rsErr = ex.Message;
                     oDrDocument["STATUS"] = UploadStatus.Failed;
-                    oDrDocument["ERROR_MESSAGE"] = eeeeeg.Message;
-                    ErrorLog("Failed to Convert PS file." + eeeeeg.Message, eeeeeg.Message, "clsTools.cs");
+                    oDrDocument["ERROR_MESSAGE"] = ex.Message;
+                    ErrorLog("Failed to Convert PS file." + ex.Message, ex.Message, "clsTools.cs");
                 }
             }
             catch (Exception exc)
@@ -1990,11 +1990,11 @@ namespace PDF_ForceCreator
                         iReturn = 1;
                     }
                 }
-                catch (Exception eeeeeg)
+                catch (Exception ex)
                 {
                     oDrDocument["STATUS"] = UploadStatus.Failed;
-                    oDrDocument["ERROR_MESSAGE"] = eeeeeg.Message;
-                    ErrorLog("Failed to Convert PS file." + eeeeeg.Message, eeeeeg.Message, "clsTools.cs");
+                    oDrDocument["ERROR_MESSAGE"] = ex.Message;
+                    ErrorLog("Failed to Convert PS file." + ex.Message, ex.Message, "clsTools.cs");
                 }
             }
             catch (Exception exc)
@@ -2367,11 +2367,11 @@ namespace PDF_ForceCreator
                 }
                 iResult = 1;
             }
-            catch (Exception errt)
+            catch (Exception ex)
             {
-                rsErr = errt.Message;
-                WriteLog("HasXref()Expception:", errt.Message);
-                ErrorLog(" HasXref()Expception-" + errt.Message, errt.ToString(), "clsTools");
+                rsErr = ex.Message;
+                WriteLog("HasXref()Expception:", ex.Message);
+                ErrorLog(" HasXref()Expception-" + ex.Message, ex.ToString(), "clsTools");
             }
             finally
             {
