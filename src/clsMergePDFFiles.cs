@@ -26,7 +26,7 @@ namespace PDF_ForceCreator
             object[] argsDocF = null;
             object objNDocF = null;
 
-            string sPageCount = string.Empty;
+            string sPDFFilePath = string.Empty;
 
 
             try
@@ -58,13 +58,13 @@ namespace PDF_ForceCreator
                         continue;
                     }
 
-                    sPageCount = dr["OUTPUT_PDF_PATH"].ToString();
-                    if (sPageCount.ToString().Length > 0)
+                    sPDFFilePath = dr["OUTPUT_PDF_PATH"].ToString();
+                    if (sPDFFilePath.ToString().Length > 0)
                     {
-                        if (System.IO.Path.GetExtension(sPageCount).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
+                        if (System.IO.Path.GetExtension(sPDFFilePath).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
                         {
                             argsDocF = new object[1];
-                            argsDocF[0] = sPageCount;
+                            argsDocF[0] = sPDFFilePath;
                             oPDDocF.GetType().InvokeMember("Open", BindingFlags.InvokeMethod, null, oPDDocF, argsDocF);
 
                             //Last page number for output

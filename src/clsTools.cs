@@ -35,10 +35,6 @@ namespace PDF_ForceCreator
         public string sToBePublishFolder = string.Empty;
         public string sPublishedFolder = string.Empty;
         public int iRunMode = -1;
-        /// <summary>
-        /// This field is hidden by a local of the same name in ProcessDocumentQueue, so that method
-        /// never reads or changes it.
-        /// </summary>
         private int iCounter = 1;
 
         /// <summary>
@@ -266,7 +262,7 @@ namespace PDF_ForceCreator
             string sErr = string.Empty;
             string sSqlCond = string.Empty;
             int nReturn = -1;
-            int iCounter = 0;
+            int iIsRepublish = 0;
 
             try
             {
@@ -282,9 +278,9 @@ namespace PDF_ForceCreator
                     // A non-zero IS_REPUBLISH on the publish server row also re-selects failed
                     // rows (STATUS=2) in force mode. A missing row or a non-numeric value counts
                     // as 0, which selects only pending rows.
-                    int.TryParse(odsDetails.Tables[0].Rows[0]["IS_REPUBLISH"].ToString(),out iCounter);
+                    int.TryParse(odsDetails.Tables[0].Rows[0]["IS_REPUBLISH"].ToString(),out iIsRepublish);
                 }
-                if (iCounter.Equals(0))
+                if (iIsRepublish.Equals(0))
                 {
                     sSqlCond=" AND STATUS =0 "; 
                 }
@@ -348,14 +344,14 @@ namespace PDF_ForceCreator
             // flagged as default, the loop leaves the name of the last printer enumerated, so a
             // non-default printer can be returned.
             int iRes = -1;
-            System.Management.ObjectQuery objetquery = null;
+            System.Management.ObjectQuery objQuery = null;
             System.Management.ManagementObjectSearcher searcher = null;
             sPrinterName = string.Empty;
             try
             {
                 //Get the management object collection
-                objetquery = new System.Management.ObjectQuery("SELECT * FROM Win32_Printer");
-                searcher = new System.Management.ManagementObjectSearcher(objetquery);
+                objQuery = new System.Management.ObjectQuery("SELECT * FROM Win32_Printer");
+                searcher = new System.Management.ManagementObjectSearcher(objQuery);
 
                 //Looping printers collection
                 foreach (System.Management.ManagementObject printer in searcher.Get())
@@ -388,7 +384,7 @@ namespace PDF_ForceCreator
             }
             finally
             {
-                objetquery = null;
+                objQuery = null;
                 searcher = null;
             }
             return iRes;
@@ -403,7 +399,7 @@ namespace PDF_ForceCreator
         /// <returns></returns>
         public int GetDefaultPrinterDetails(ref string sPrinterName, ref string sPrintPortName, ref string sErr)
         {
-            int iRetull = -1;
+            int iRetVal = -1;
             try
             {
                 string sErrMsg = string.Empty;
@@ -419,30 +415,30 @@ namespace PDF_ForceCreator
                         // printer name.
                         sPrintPortName = defaultPrinter.Properties["PortName"].Value.ToString();
                     }
-                    iRetull = 1;
+                    iRetVal = 1;
                 }
                 else
                 {
-                    iRetull = -1;
+                    iRetVal = -1;
                     sErr = "Failed to get default printer name:" + sErrMsg;
                 }
             }
             catch (Exception excep)
             {
-                iRetull = -1;
+                iRetVal = -1;
                 sErr = excep.Message;
                 this.WriteLog("Failed to get printer details", excep.ToString());
                 this.ErrorLog("Failed to get print name or port" + excep.ToString(), excep.Message, "");
             }
-            return iRetull;
+            return iRetVal;
         }
 
         /// <summary>
         /// returns 1 if the file is encupted in the vault
         /// </summary>
-        /// <param name="sFielID"></param>
+        /// <param name="iFileID"></param>
         /// <returns></returns>
-        private int IsFileSecure(int sFielID)
+        private int IsFileSecure(int iFileID)
         {
             // Returns the IS_ENCRYPTED value: 1 means encrypted and 0 means plain. It returns -1
             // on any error, including an unknown FILE_ID, because Rows[0] throws on an empty
@@ -453,7 +449,7 @@ namespace PDF_ForceCreator
                 string sErr = string.Empty;
                 string[] sqry = new string[1];
                 DataSet dsSecure = new DataSet();
-                sqry[0] = "*, SELECT IS_ENCRYPTED FROM FILE_INDEX WHERE FILE_ID = " + sFielID + "";
+                sqry[0] = "*, SELECT IS_ENCRYPTED FROM FILE_INDEX WHERE FILE_ID = " + iFileID + "";
                 if (oTools.GetData(oTools.Native, sqry, ref dsSecure, ref sErr) < 1)
                 {
                     throw new Exception(sErr);
@@ -687,10 +683,10 @@ namespace PDF_ForceCreator
         /// <summary>
         /// Creats error log when ever any error caught
         /// </summary>
-        /// <param name="Eror"></param>
+        /// <param name="sError"></param>
         /// <param name="sErrShownToUser"></param>
         /// <param name="sFormName"></param>
-        public void ErrorLog(string Eror, string sErrShownToUser, string sFormName)
+        public void ErrorLog(string sError, string sErrShownToUser, string sFormName)
         {
             // Writes one block to a text file under StartupPath\LogDetails, one file per minute
             // and per sFormName. If the folder cannot be created, the file goes directly into
@@ -735,7 +731,7 @@ namespace PDF_ForceCreator
             + System.DateTime.Now.ToString("dd/MM/yy") + "\r\nTime              :" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString()
             + "\r\nMethod Name       :" + sMethodName + "\r\nClass(Form)       :" + sFormName + "\r\n"
             + "Error message displayed to the User\r\n*******------*************-----****\r\n" + sErrShownToUser
-            + "\r\n" + "Error Messages Followings\r\n" + "***--*-**-****-*****-****\r\n" + Eror + "\r\n\r\n";
+            + "\r\n" + "Error Messages Followings\r\n" + "***--*-**-****-*****-****\r\n" + sError + "\r\n\r\n";
 
             string val = sPathName;
 
@@ -1159,7 +1155,7 @@ namespace PDF_ForceCreator
             int iSecure = -1;
             string sSourceFilePath = string.Empty;
             string sServerUrl = string.Empty;
-            string definition = string.Empty;
+            string sAlternateServerURL = string.Empty;
             int iServerID = -1;
             int iFileId = -1;
             string destinationPath = string.Empty;
@@ -1202,7 +1198,7 @@ namespace PDF_ForceCreator
 
                     sSourceFilePath = oDstSelectCheck.Tables[0].Rows[0]["VAULT_PATH"].ToString();
                     sServerUrl = oDstSelectCheck.Tables[0].Rows[0]["SERVER_URL"].ToString();
-                    definition = oDstSelectCheck.Tables[0].Rows[0]["ALTERNATE_SERVER_URL"].ToString();
+                    sAlternateServerURL = oDstSelectCheck.Tables[0].Rows[0]["ALTERNATE_SERVER_URL"].ToString();
                     int.TryParse(oDstSelectCheck.Tables[0].Rows[0]["SERVER_ID"].ToString(), out iServerID);
                     oDrDocQueue["OUTPUT_PDF_PATH"] = sPublishedFolder;
                     // Files that are already PDFs go straight to the published folder; everything
@@ -1377,18 +1373,18 @@ namespace PDF_ForceCreator
                 string[] sqry = null;
 
                 #region
-                DataRow[] oDrPorcessed = null;
+                DataRow[] oDrProcessed = null;
                 if (iProcessQueue == -1)
                 {
-                    oDrPorcessed = roDsDocDetails.Tables[0].Select("STATUS=2" + " AND QUE_OBJECT_TYPE<>4");
+                    oDrProcessed = roDsDocDetails.Tables[0].Select("STATUS=2" + " AND QUE_OBJECT_TYPE<>4");
                 }  
                 else
                 {
-                    oDrPorcessed = roDsDocDetails.Tables[0].Select("PROCESS_QUEUE=" + iProcessQueue + " AND STATUS=2" + " AND QUE_OBJECT_TYPE<>4");
+                    oDrProcessed = roDsDocDetails.Tables[0].Select("PROCESS_QUEUE=" + iProcessQueue + " AND STATUS=2" + " AND QUE_OBJECT_TYPE<>4");
                 }
                 // If every row is already failed, the failures are written back and the run ends,
                 // because nothing is left to print.
-                if (roDsDocDetails.Tables[0].Rows.Count == oDrPorcessed.Length)
+                if (roDsDocDetails.Tables[0].Rows.Count == oDrProcessed.Length)
                 {
 
                     UpdateQueue(roDsDocDetails, ref rsErr);
@@ -1413,7 +1409,7 @@ namespace PDF_ForceCreator
                     {
                         sqry = new string[1];
                         string[] sqryOut = new string[1];
-                        string sErra = string.Empty;
+                        string sUpdateErr = string.Empty;
                         string sPrinterErr = (rsErr ?? string.Empty).Replace("'", "''");
                         if (iProcessQueue == -1)
                             sqry[0] = "UPDATE PDF_CONVERSION_REQUEST SET STATUS=2," +
@@ -1422,7 +1418,7 @@ namespace PDF_ForceCreator
                             sqry[0] = "UPDATE PDF_CONVERSION_REQUEST SET STATUS=2, " +
                           "ERROR_MESSAGE='Failed to get printer details." + sPrinterErr + "' " + "WHERE PROCESS_QUEUE=" + iProcessQueue + " AND STATUS=0" + " AND QUE_OBJECT_TYPE<>4";
 
-                        oTools.ExecuteSQL(oTools.Native, sqry, ref sqryOut, ref sErra);
+                        oTools.ExecuteSQL(oTools.Native, sqry, ref sqryOut, ref sUpdateErr);
                     }
                     return -1;
                     #endregion
@@ -1551,7 +1547,7 @@ namespace PDF_ForceCreator
             int iSecure = -1;
             string sSourceFilePath = string.Empty;
             string sServerUrl = string.Empty;
-            string definition = string.Empty;
+            string sAlternateServerURL = string.Empty;
             int iPublishServerID = -1;
             int iFileId = -1;
             int iServerID = -1;
@@ -1588,7 +1584,7 @@ namespace PDF_ForceCreator
 
                 sSourceFilePath = oDstSelectCheck.Tables[0].Rows[0]["VAULT_PATH"].ToString();
                 sServerUrl = oDstSelectCheck.Tables[0].Rows[0]["SERVER_URL"].ToString();
-                definition = oDstSelectCheck.Tables[0].Rows[0]["ALTERNATE_SERVER_URL"].ToString();
+                sAlternateServerURL = oDstSelectCheck.Tables[0].Rows[0]["ALTERNATE_SERVER_URL"].ToString();
                 int.TryParse(oDstSelectCheck.Tables[0].Rows[0]["SERVER_ID"].ToString(), out iServerID);
 
                 // Both publish folders must already exist. When the publish server has no row, the
@@ -2292,7 +2288,7 @@ namespace PDF_ForceCreator
             string sServerURL = string.Empty;
             string sAlternateServerURL = string.Empty;
             string sFileFormat = string.Empty;
-            string sFileNews = string.Empty;
+            string sPDFFileName = string.Empty;
             string sPublishingFolder = string.Empty;
             int iServerId = -1;
             string sSourceFolderName = string.Empty;
@@ -2318,10 +2314,10 @@ namespace PDF_ForceCreator
                     {
                         throw (new Exception("Failed to read file details"));
                     }
-                    sFileNews = Path.GetFileName(SourceFileName);
+                    sPDFFileName = Path.GetFileName(SourceFileName);
                     string sFolderPath = Path.GetDirectoryName(oDs.Tables[0].Rows[0]["VAULT_PATH"].ToString());
 
-                    sVaultPath = sFolderPath + "\\WRENCHPDF\\" + sFileNews;
+                    sVaultPath = sFolderPath + "\\WRENCHPDF\\" + sPDFFileName;
                     sServerURL = oDs.Tables[0].Rows[0]["SERVER_URL"].ToString();
                     sAlternateServerURL = oDs.Tables[0].Rows[0]["ALTERNATE_SERVER_URL"].ToString();
 
@@ -2380,7 +2376,7 @@ namespace PDF_ForceCreator
                 sAlternateServerURL = string.Empty;
                 sErr = string.Empty;
                 sFileFormat = string.Empty;
-                sFileNews = string.Empty;
+                sPDFFileName = string.Empty;
                 sPublishingFolder = string.Empty;
                 sSourceFolderName = string.Empty;
                 sServerURL = string.Empty;

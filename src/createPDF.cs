@@ -53,7 +53,7 @@ namespace PDF_ForceCreator
             clsTools clsT = null ;
             string sSource = string.Empty;
             string sDest = string.Empty;
-            bool lbValue = true;
+            bool bUseConfigFile = true;
             string sDocFileName = string.Empty;
             string sPDFFilePath = string.Empty;
             int iLogPDF = -1;
@@ -102,17 +102,17 @@ namespace PDF_ForceCreator
                                 // same as when the file is missing. A file that has no tables or
                                 // no rows sets neither the id nor the fallback, so the arguments
                                 // are not read and the run mode is left as it was.
-                                lbValue = false;
+                                bUseConfigFile = false;
                                 }
 
                                 }
                             }
                             else
                             {                                
-                                lbValue = false;
+                                bUseConfigFile = false;
                             }
 
-                         if (lbValue == false)
+                         if (bUseConfigFile == false)
                             {
                                  // Four arguments are mode, service id, document file name and a
                                  // return value, in that order, and select run mode 1. Two
@@ -528,21 +528,18 @@ namespace PDF_ForceCreator
                                     }
                                    
                                     iDocID = -1;
-                                    iMode = -1;
-                                    int iRetV = -1;
-                                    // iMode and iRetV are reused here to hold the document
-                                    // revision and version numbers; iMode therefore no longer
-                                    // holds the queue mode.
+                                    int iRevNo = -1;
+                                    int iVerNo = -1;
                                     int.TryParse(dr["DOC_ID"].ToString(), out iDocID);
-                                    int.TryParse(dr["DOC_REV_NO"].ToString(), out iMode);
-                                    int.TryParse(dr["DOC_VER_NO"].ToString(), out iRetV);
+                                    int.TryParse(dr["DOC_REV_NO"].ToString(), out iRevNo);
+                                    int.TryParse(dr["DOC_VER_NO"].ToString(), out iVerNo);
                                     sErr = string.Empty;
                                     switch (iQueObjType)
                                     {
                                         case 0:
                                             {
                                                 clsT.WriteLog("DB updation start", "start");
-                                                if (clsT.AddAssociatedSpecter(iDocID, iQueID, iMode, iRetV, sPDFFilePath, ref sError) < 1)
+                                                if (clsT.AddAssociatedSpecter(iDocID, iQueID, iRevNo, iVerNo, sPDFFilePath, ref sError) < 1)
                                                 {
                                                     clsT.WriteLog("Db updation Error(AddAssociatedSpecter)", sError);
                                                     clsT.UpdateQueue(iQueID, sError, ref sErr);
@@ -562,9 +559,9 @@ namespace PDF_ForceCreator
                                                 // Type 5 is attached to a document only when a
                                                 // document id and a revision of zero or more are
                                                 // present; otherwise the PDF is moved to the vault.
-                                                if (iDocID > 0 && iMode >= 0)
+                                                if (iDocID > 0 && iRevNo >= 0)
                                                 {
-                                                    if (clsT.AddAssociatedSpecter(iDocID, iQueID, iMode, iRetV, sPDFFilePath, ref sError) < 1)
+                                                    if (clsT.AddAssociatedSpecter(iDocID, iQueID, iRevNo, iVerNo, sPDFFilePath, ref sError) < 1)
                                                     {
                                                         clsT.UpdateQueue(iQueID, sError, ref sErr);
                                                         clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
@@ -595,10 +592,9 @@ namespace PDF_ForceCreator
                                         case 2:
                                             {
                                                 sReportViewName = dr["REPORT_VIEW_NAME"].ToString();
-                                                // iRetVal is reused to hold the report type read
-                                                // from the row.
-                                                int.TryParse(dr["REPORT_TYPE"].ToString(), out iRetVal);
-                                                if (clsT.SaveRecentReportFile(sPDFFilePath, sReportViewName, iRetVal, iQueID, ref sError) < 1)
+                                                int iReportType = -1;
+                                                int.TryParse(dr["REPORT_TYPE"].ToString(), out iReportType);
+                                                if (clsT.SaveRecentReportFile(sPDFFilePath, sReportViewName, iReportType, iQueID, ref sError) < 1)
                                                 {
                                                     clsT.WriteLog("Db updation Error(SaveRecentReportFile)", sError);
                                                     if (sError.Length <= 0)
@@ -678,13 +674,13 @@ namespace PDF_ForceCreator
  
             try
             {
-                string appname = Application.StartupPath + "\\Shared.dll";
-                string appname1 = Application.StartupPath + "\\CreatePS.dll";
-                string appname2 = Application.StartupPath + "\\WBizLogics.dll";
-                string appname3 = Application.StartupPath + "\\FileManager.dll";
-                string appname4 = Application.StartupPath + "\\CreatePdfFromPs.dll";
+                string sSharedDll = Application.StartupPath + "\\Shared.dll";
+                string sCreatePSDll = Application.StartupPath + "\\CreatePS.dll";
+                string sWBizLogicsDll = Application.StartupPath + "\\WBizLogics.dll";
+                string sFileManagerDll = Application.StartupPath + "\\FileManager.dll";
+                string sCreatePdfFromPsDll = Application.StartupPath + "\\CreatePdfFromPs.dll";
                 
-                if (File.Exists(appname) && File.Exists(appname1) && File.Exists(appname2) && File.Exists(appname3) && File.Exists(appname4))
+                if (File.Exists(sSharedDll) && File.Exists(sCreatePSDll) && File.Exists(sWBizLogicsDll) && File.Exists(sFileManagerDll) && File.Exists(sCreatePdfFromPsDll))
                 {
                     iResult = 1;
                 }
@@ -705,20 +701,20 @@ namespace PDF_ForceCreator
     
             try
             {
-                System.Diagnostics.Process[] p = System.Diagnostics.Process.GetProcesses();
-                foreach (System.Diagnostics.Process p1 in p)
+                System.Diagnostics.Process[] oProcesses = System.Diagnostics.Process.GetProcesses();
+                foreach (System.Diagnostics.Process oProcess in oProcesses)
                 {
                     string sProcessName = string.Empty;
                     try
                     {
-                        sProcessName = p1.ProcessName;
+                        sProcessName = oProcess.ProcessName;
                     }
                     catch (InvalidOperationException)
                     {
                         // The process has ended since it was listed: its name cannot be read, so pass it over.
                         continue;
                     }
-                    if (sProcessName.Contains("PDF_ForceCreator") && p1.Id != System.Diagnostics.Process.GetCurrentProcess().Id)
+                    if (sProcessName.Contains("PDF_ForceCreator") && oProcess.Id != System.Diagnostics.Process.GetCurrentProcess().Id)
                     {
                         iResult = 1;
                         break;
