@@ -94,7 +94,7 @@ namespace PDF_ForceCreator
                                 {
                                     int.TryParse(result, out iPublishServID);
                                 }
-                                 clsT.iRunMode = 0;
+                                 clsT.iRunMode = (int)clsTools.RunMode.RunForce;
                                 }
                                 else
                                 {
@@ -127,18 +127,18 @@ namespace PDF_ForceCreator
                                             int.TryParse(vsArgs[1].ToString(), out iPublishServID);
                                             sDocFileName = vsArgs[2].ToString();
                                             int.TryParse(vsArgs[3].ToString(), out iRetVal);
-                                            clsT.iRunMode = 1;
+                                            clsT.iRunMode = (int)clsTools.RunMode.RunNormal;
                                         }
                                  else if (vsArgs != null && vsArgs.Length == 2)
                                         {
-                                            clsT.iRunMode = 0;
+                                            clsT.iRunMode = (int)clsTools.RunMode.RunForce;
                                             int.TryParse(vsArgs[0].ToString(), out iPublishServID);
                                            clsT.WriteLog ( "AppplicationStarted(FORCE RUN)","iPublishServID=" + iPublishServID);
                                            clsT.ErrorLog ( "AppplicationStarted(FORCE RUN)","iPublishServID=" + iPublishServID , "createPDF.cs");
                                         }
                                  else
                                         {
-                                            clsT.iRunMode = 0;
+                                            clsT.iRunMode = (int)clsTools.RunMode.RunForce;
                                             clsT.WriteLog ( "AppplicationStarted(User EXE Run)","iPublishServID=" + iPublishServID);
                                             clsT.ErrorLog ( "AppplicationStarted(User EXE Run)","iPublishServID=" + iPublishServID, "createPDF.cs");
                                         }
@@ -272,20 +272,20 @@ namespace PDF_ForceCreator
                           if (clsT.GetDefaultPrinterDetails(ref sPrinterName, ref sPrinterPort, ref sError) != 1)
                             {
                                 sPrinterName = string.Empty;
-                                dr["STATUS"] = 2;
+                                dr["STATUS"] = (int)clsTools.QueStatus.Failed;
                                 dr["ERROR_MESSAGE"] = "Failed to get printer details." + sError;
                                 sError = "Failed to get printer details." + sError;
-                                clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
-                                clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "QUEUE_ID", 2, iQueID, sError, ref sErr);
+                                clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
+                                clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
                                 continue;
                             }
                             
                             // Object type 4 is a product log: one request covers several
                             // documents, each converted and recorded separately. Status 4 marks
                             // the request as being worked on.
-                            if (iQueObjType == 4)
+                            if (iQueObjType == (int)clsTools.QueObjectType.ProductLog)
                             {
-                                clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 4, iQueID, string.Empty, ref sError);
+                                clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.WIP, iQueID, string.Empty, ref sError);
                                 DataSet oDs = null;
                                 if (clsT.ProcessProductLogDocs(iQueID, iPublishServID, ref oDs, ref sError) == 1)
                                 {
@@ -300,11 +300,11 @@ namespace PDF_ForceCreator
                                     {
                                         if (sPrinterName == string.Empty || sPrinterPort == string.Empty)
                                         {
-                                            dr["STATUS"] = 2;
+                                            dr["STATUS"] = (int)clsTools.QueStatus.Failed;
                                             dr["ERROR_MESSAGE"] = "Failed to get printer details." + sError;
                                             sError = "Failed to get printer details." + sError;
-                                            clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
-                                            clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "QUEUE_ID", 2, iQueID, sError, ref sErr);
+                                            clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
+                                            clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
                                             continue;
                                         }
                                         int iFileIDPDL = -1;
@@ -321,8 +321,8 @@ namespace PDF_ForceCreator
                                                 if (System.IO.Path.GetExtension(drwDoc["DOC_FILE_PATH"].ToString()).Equals(".pdf") || System.IO.Path.GetExtension(drwDoc["DOC_FILE_PATH"].ToString()).Equals(".PDF"))
                                                 {
                                                     drwDoc["OUTPUT_PDF_PATH"] = drwDoc["DOC_FILE_PATH"];
-                                                    drwDoc["STATUS"] = 1;
-                                                    clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", 1, iFileIDPDL, string.Empty, ref sErr);
+                                                    drwDoc["STATUS"] = (int)clsTools.QueStatus.Success;
+                                                    clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", (int)clsTools.QueStatus.Success, iFileIDPDL, string.Empty, ref sErr);
                                                     continue;
                                                 }
                                             }
@@ -331,9 +331,9 @@ namespace PDF_ForceCreator
                                                 // A missing file is marked failed and skipped;
                                                 // it is not sent to ConvertDocToPS.
                                                 sError = "File not Found.";
-                                                drwDoc["STATUS"] = 2;
+                                                drwDoc["STATUS"] = (int)clsTools.QueStatus.Failed;
                                                 drwDoc["ERROR_MESSAGE"] = sError;
-                                                clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", 2, iFileIDPDL, sError, ref sErr);
+                                                clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", (int)clsTools.QueStatus.Failed, iFileIDPDL, sError, ref sErr);
                                                 continue;
                                             }
 
@@ -363,33 +363,33 @@ namespace PDF_ForceCreator
                                                         sDest = sPDFFilePath + "\\" + System.IO.Path.GetFileNameWithoutExtension(drwDoc["PS_FILE_PATH"].ToString()) + ".PDF";
                                                         if (oCreatePDF.PSConvertToPDF(sSource, ref sDest, ref sError) == 1)
                                                         {
-                                                            drwDoc["STATUS"] = 1;                                                           
+                                                            drwDoc["STATUS"] = (int)clsTools.QueStatus.Success;                                                           
                                                             drwDoc["OUTPUT_PDF_PATH"] = sDest;
-                                                            clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", 1, iFileIDPDL, string.Empty, ref sErr);
+                                                            clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", (int)clsTools.QueStatus.Success, iFileIDPDL, string.Empty, ref sErr);
                                                         }
                                                         else
                                                         {
-                                                            drwDoc["STATUS"] = 2;                                                            
+                                                            drwDoc["STATUS"] = (int)clsTools.QueStatus.Failed;                                                            
                                                             drwDoc["ERROR_MESSAGE"] = sError;
-                                                            clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", 2, iFileIDPDL, sError, ref sErr);
+                                                            clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", (int)clsTools.QueStatus.Failed, iFileIDPDL, sError, ref sErr);
                                                         }
                                                     }
                                                     else
                                                     {                                                        
-                                                        drwDoc["STATUS"] = 2;                                                        
+                                                        drwDoc["STATUS"] = (int)clsTools.QueStatus.Failed;                                                        
                                                         drwDoc["ERROR_MESSAGE"] = sError;
                                                         // The row keeps the previous sError, while the table
                                                         // is told "File Not Found.", so the two messages can
                                                         // differ.
-                                                        clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", 2, iFileIDPDL, "File Not Found.", ref sErr);
+                                                        clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", (int)clsTools.QueStatus.Failed, iFileIDPDL, "File Not Found.", ref sErr);
                                                     }
                                                 }
                                             }
                                             else
                                             {
-                                                drwDoc["STATUS"] = 2;                                                
+                                                drwDoc["STATUS"] = (int)clsTools.QueStatus.Failed;                                                
                                                 drwDoc["ERROR_MESSAGE"] = sError;
-                                                clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", 2, iFileIDPDL, sError, ref sError);
+                                                clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "IDOC_ID", (int)clsTools.QueStatus.Failed, iFileIDPDL, sError, ref sError);
                                                 oDs.Tables[0].AcceptChanges();
                                             }
                                         }
@@ -406,31 +406,31 @@ namespace PDF_ForceCreator
                                     drwDocs = oDs.Tables[0].Select("STATUS=1 AND IS_MAIN=1");
                                     if (drwDocs.Length > 0)
                                     {
-                                        dr["STATUS"] = 1;
+                                        dr["STATUS"] = (int)clsTools.QueStatus.Success;
 
                                         if (clsT.CreateProductLog(oDs, iQueID, ref sError) == 1)
                                         {
-                                            clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 1, iQueID, string.Empty, ref sErr);
+                                            clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Success, iQueID, string.Empty, ref sErr);
                                         }
                                         else
                                         {
-                                            dr["STATUS"] = 2;
+                                            dr["STATUS"] = (int)clsTools.QueStatus.Failed;
                                             dr["ERROR_MESSAGE"] = sError;
-                                            clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
+                                            clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
                                         }
 
                                     }
                                     else if (drwDocs.Length == 0)
                                     {
-                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, "Failed to process the document(s).", ref sErr);
+                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, "Failed to process the document(s).", ref sErr);
                                     }
                                 }
                                 else
                                 {
                                     dr["ERROR_MESSAGE"] = sError;
-                                    dr["STATUS"] = 2;                                    
-                                    clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
-                                    clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "QUEUE_ID", 2, iQueID, sError, ref sErr);
+                                    dr["STATUS"] = (int)clsTools.QueStatus.Failed;                                    
+                                    clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
+                                    clsT.UpdateQueStatus("PRODUCT_DOC_LOG", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
                                 }
 
                                 // Product-log requests end here; none of the per-type filing steps
@@ -447,10 +447,10 @@ namespace PDF_ForceCreator
 
                                 if (sPrinterName == string.Empty || sPrinterPort == string.Empty)
                                 {
-                                    dr["STATUS"] = 2;                                    
+                                    dr["STATUS"] = (int)clsTools.QueStatus.Failed;                                    
                                     dr["ERROR_MESSAGE"] = "Failed to get printer details." + sError;
                                     sError = "Failed to get printer details." + sError;
-                                    clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
+                                    clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
 
                                     continue;
                                 }
@@ -464,11 +464,11 @@ namespace PDF_ForceCreator
                                     sSource = clsT.sPublishedFolder + "\\" + iQueID + "\\" + sDocFileName;
                                     sDest = clsT.sToBePublishFolder + "\\" + iQueID + "\\" + Path.GetFileNameWithoutExtension( sDocFileName)+ ".ps";
                                     sPDFFilePath = clsT.sToBePublishFolder + "\\" + iQueID + "\\" + Path.GetFileNameWithoutExtension(sDocFileName) + ".pdf";
-                                    clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 4, iQueID, string.Empty, ref sError);
+                                    clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.WIP, iQueID, string.Empty, ref sError);
 
                                     // The file index moves through 1 (working), then -1 (failed)
                                     // or 2 (done), as set in the branches below.
-                                    clsT.UpdateFileIndexStatus(1, iFileID, ref sError);
+                                    clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.WIP, iFileID, ref sError);
 
                                     int iRetVLocal = -1;
                                     // A source that is already a PDF is fetched into the .ps
@@ -487,14 +487,14 @@ namespace PDF_ForceCreator
 
                                     if (iRetVLocal != 1)
                                     {
-                                        dr["STATUS"] = 2;
+                                        dr["STATUS"] = (int)clsTools.QueStatus.Failed;
                                         if (sError.Length <= 0)
                                         {
                                             sError = "Failed to download the file(s).";
                                         }
                                         dr["ERROR_MESSAGE"] = sError;
-                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
-                                        clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
+                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
+                                        clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Failed, iFileID, ref sError);
                                         continue;
                                     }
 
@@ -502,8 +502,8 @@ namespace PDF_ForceCreator
                                     // STATUS is not set here, unlike the other failure branches.
                                     if (!bIsPDF && clsT.ConvertDocToPS(dr, sPrinterName, sPrinterPort, sSource, ref sDest, ref sError) != 1)
                                     {
-                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sError);
-                                        clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
+                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sError);
+                                        clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Failed, iFileID, ref sError);
                                         continue;
                                     }
 
@@ -511,10 +511,10 @@ namespace PDF_ForceCreator
 
                                     if (oCreatePDF.PSConvertToPDF(sDest, ref sPDFFilePath, ref sError) != 1)
                                     {
-                                        dr["STATUS"] = 2;
+                                        dr["STATUS"] = (int)clsTools.QueStatus.Failed;
                                         dr["ERROR_MESSAGE"] = sError;
-                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 2, iQueID, sError, ref sErr);
-                                        clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);                                        
+                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Failed, iQueID, sError, ref sErr);
+                                        clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Failed, iFileID, ref sError);                                        
                                         continue;
                                     }
                                     else
@@ -522,8 +522,8 @@ namespace PDF_ForceCreator
                                         // The request is marked done as soon as the PDF exists. A
                                         // later filing failure is recorded afterwards through
                                         // UpdateQueue.
-                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", 1, iQueID, string.Empty, ref sErr);
-                                        dr["STATUS"] = 1;
+                                        clsT.UpdateQueStatus("PDF_CONVERSION_REQUEST", "QUEUE_ID", (int)clsTools.QueStatus.Success, iQueID, string.Empty, ref sErr);
+                                        dr["STATUS"] = (int)clsTools.QueStatus.Success;
                                         dr["OUTPUT_PDF_PATH"] = sPDFFilePath;
                                     }
                                    
@@ -536,7 +536,7 @@ namespace PDF_ForceCreator
                                     sErr = string.Empty;
                                     switch (iQueObjType)
                                     {
-                                        case 0:
+                                        case (int)clsTools.QueObjectType.Specter:
                                             {
                                                 clsT.WriteLog("DB updation start", "start");
                                                 if (clsT.AddAssociatedSpecter(iDocID, iQueID, iRevNo, iVerNo, sPDFFilePath, ref sError) < 1)
@@ -544,17 +544,17 @@ namespace PDF_ForceCreator
                                                     clsT.WriteLog("Db updation Error(AddAssociatedSpecter)", sError);
                                                     clsT.UpdateQueue(iQueID, sError, ref sErr);
                                                     clsT.ErrorLog("Failed to add associcated file", sError, "CreatePDF.cs");
-                                                    clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
+                                                    clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Failed, iFileID, ref sError);
                                                     continue;
                                                 }
                                                 else
                                                 {
-                                                    clsT.UpdateFileIndexStatus(2, iFileID, ref sError);
+                                                    clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Success, iFileID, ref sError);
                                                 }
                                                 break;
                                             }
 
-                                        case 5:
+                                        case (int)clsTools.QueObjectType.Document:
                                             {
                                                 // Type 5 is attached to a document only when a
                                                 // document id and a revision of zero or more are
@@ -564,12 +564,12 @@ namespace PDF_ForceCreator
                                                     if (clsT.AddAssociatedSpecter(iDocID, iQueID, iRevNo, iVerNo, sPDFFilePath, ref sError) < 1)
                                                     {
                                                         clsT.UpdateQueue(iQueID, sError, ref sErr);
-                                                        clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
+                                                        clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Failed, iFileID, ref sError);
                                                         continue;
                                                     }
                                                     else
                                                     {
-                                                        clsT.UpdateFileIndexStatus(2, iFileID, ref sError);
+                                                        clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Success, iFileID, ref sError);
                                                     }
                                                     
                                                 }
@@ -578,18 +578,18 @@ namespace PDF_ForceCreator
                                                     if (clsT.MovePDFToVault(iQueID, iFileID, sPDFFilePath, ref sError) != 1)
                                                     {                                                    
                                                         clsT.UpdateQueue(iQueID, sError, ref sErr);
-                                                        clsT.UpdateFileIndexStatus(-1, iFileID, ref sError);
+                                                        clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Failed, iFileID, ref sError);
                                                         continue;
                                                     }
                                                     else
                                                     {
-                                                        clsT.UpdateFileIndexStatus(2, iFileID, ref sError);
+                                                        clsT.UpdateFileIndexStatus((int)clsTools.FileStatus.Success, iFileID, ref sError);
                                                     }
                                                 }
                                                 break;
                                             }
 
-                                        case 2:
+                                        case (int)clsTools.QueObjectType.Reports:
                                             {
                                                 sReportViewName = dr["REPORT_VIEW_NAME"].ToString();
                                                 int iReportType = -1;
@@ -606,7 +606,7 @@ namespace PDF_ForceCreator
                                                 break;
                                             }
 
-                                        case 3:
+                                        case (int)clsTools.QueObjectType.ReportsQueryBased:
                                             {
                                                 if (clsT.AddQueryBasedReportToMainServer(sPDFFilePath, iFileID, iQueID, ref sError) < 1)
                                                 {
@@ -621,7 +621,7 @@ namespace PDF_ForceCreator
                                                 break;
                                             }
 
-                                        case 1:
+                                        case (int)clsTools.QueObjectType.TransmittalReport:
                                             {
                                                 if (clsT.UpdateTransmittalReport(iDocID, sPDFFilePath, ref sError) < 1)
                                                 {
