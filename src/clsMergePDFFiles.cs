@@ -59,7 +59,7 @@ namespace PDF_ForceCreator
                     }
 
                     sPDFFilePath = dr["OUTPUT_PDF_PATH"].ToString();
-                    if (sPDFFilePath.ToString().Length > 0)
+                    if (sPDFFilePath.Length > 0)
                     {
                         if (System.IO.Path.GetExtension(sPDFFilePath).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
                         {
@@ -70,7 +70,6 @@ namespace PDF_ForceCreator
                             //Last page number for output
                             objDocNF = oPDDocF.GetType().InvokeMember("GetNumPages", BindingFlags.InvokeMethod, null, oPDDocF, null);
 
-                            argsPage = null;
                             argsPage = new object[5];
                             // Pages are inserted after the master's current last page, counted
                             // from zero. For example, if the master has 3 pages the insert goes
@@ -90,7 +89,6 @@ namespace PDF_ForceCreator
                     }
                 }
                 // save the results
-                argsDocF = null;
                 argsDocF = new object[2];
                 // The first argument to Save is a save-flags value from the Acrobat interface; the
                 // file is written back to the master path.

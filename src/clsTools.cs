@@ -579,7 +579,6 @@ namespace PDF_ForceCreator
                 // so the same column name can be read from either result.
                 if (oDs == null || oDs.Tables.Count <= 0 || oDs.Tables[0].Rows.Count <= 0)
                 {
-                    sSQL[0] = string.Empty;
                     sSQL[0] = "*,SELECT REV_SERIES_HDR_MST.REV_SERIES_ID, REV_SERIES_HDR_MST.DESCR, REV_SERIES_DTL_MSTR.INTERNAL_REV_NO, REV_SERIES_DTL_MSTR.EXTERNAL_REV_NO " +
                               "FROM REV_SERIES_DTL_MSTR,REV_SERIES_HDR_MST " +
                               "WHERE REV_SERIES_DTL_MSTR.REV_SERIES_ID= (SELECT isnull(REV_SERIES_ID,0)  AS ICOUNT FROM CONFIG_DOC) " +
@@ -724,7 +723,7 @@ namespace PDF_ForceCreator
                 sw.Close();
             }
 
-            string sMachineName = System.Environment.MachineName.ToString();
+            string sMachineName = System.Environment.MachineName;
 
             sLogFormat = "-----------------------------------------\r\n" +
             "Machine Name      :" + sMachineName + "\r\nDate              :"
@@ -733,17 +732,14 @@ namespace PDF_ForceCreator
             + "Error message displayed to the User\r\n*******------*************-----****\r\n" + sErrShownToUser
             + "\r\n" + "Error Messages Followings\r\n" + "***--*-**-****-*****-****\r\n" + sError + "\r\n\r\n";
 
-            string val = sPathName;
-
             try
             {
-                sFileData = new Byte[0];
                 // ASCII produces one byte per character (non-ASCII characters become '?'), so the
                 // byte count matches sLogFormat.Length in the Write call below.
                 sFileData = System.Text.Encoding.ASCII.GetBytes(sLogFormat);
 
                 //Open the file
-                FS = new FileStream(val, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+                FS = new FileStream(sPathName, System.IO.FileMode.Append, System.IO.FileAccess.Write);
                 if (FS.CanWrite == false)
                 {
                     return;
@@ -2713,10 +2709,8 @@ namespace PDF_ForceCreator
         {
             WindowsImpersonationContext impersonatedUser;
             // initialize tokens
-            IntPtr pExistingTokenHandle = new IntPtr(0);
-            IntPtr pDuplicateTokenHandle = new IntPtr(0);
-            pExistingTokenHandle = IntPtr.Zero;
-            pDuplicateTokenHandle = IntPtr.Zero;
+            IntPtr pExistingTokenHandle = IntPtr.Zero;
+            IntPtr pDuplicateTokenHandle = IntPtr.Zero;
 
             // if domain name was blank, assume local machine
             if (sDomain == "")

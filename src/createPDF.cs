@@ -123,16 +123,16 @@ namespace PDF_ForceCreator
                                             // A non-numeric argument makes TryParse write 0 into
                                             // the target, so a bad service id becomes 0 rather
                                             // than keeping its default of 1.
-                                            int.TryParse(vsArgs[0].ToString(), out iMode);
-                                            int.TryParse(vsArgs[1].ToString(), out iPublishServID);
-                                            sDocFileName = vsArgs[2].ToString();
-                                            int.TryParse(vsArgs[3].ToString(), out iRetVal);
+                                            int.TryParse(vsArgs[0], out iMode);
+                                            int.TryParse(vsArgs[1], out iPublishServID);
+                                            sDocFileName = vsArgs[2];
+                                            int.TryParse(vsArgs[3], out iRetVal);
                                             clsT.iRunMode = (int)clsTools.RunMode.RunNormal;
                                         }
                                  else if (vsArgs != null && vsArgs.Length == 2)
                                         {
                                             clsT.iRunMode = (int)clsTools.RunMode.RunForce;
-                                            int.TryParse(vsArgs[0].ToString(), out iPublishServID);
+                                            int.TryParse(vsArgs[0], out iPublishServID);
                                            clsT.WriteLog ( "AppplicationStarted(FORCE RUN)","iPublishServID=" + iPublishServID);
                                            clsT.ErrorLog ( "AppplicationStarted(FORCE RUN)","iPublishServID=" + iPublishServID , "createPDF.cs");
                                         }
@@ -399,7 +399,6 @@ namespace PDF_ForceCreator
                                     // select below counts the statuses set during this pass.
                                     oDs.Tables[0].AcceptChanges();
 
-                                    drwDocs = null;
                                     // The request succeeds if at least one main document reached
                                     // STATUS 1. Failed main documents do not fail the whole
                                     // request as long as one succeeded.
